@@ -48,7 +48,7 @@ namespace Smarting
 
         private void Instance_ChangedStatus(string status)
         {
-            if (status.Equals("On"))
+            if (status.Equals("ON"))
             {
                 this.Dispatcher.Invoke(new UpdateBoolCallback(UpdateCanSelectFile), new object[] { false });
                 this.Dispatcher.Invoke(new UpdateBoolCallback(UpdateCanSelect), new object[] { fileSelected });

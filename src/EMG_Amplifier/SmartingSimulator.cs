@@ -49,6 +49,7 @@ namespace Smarting
 
 		private SmartingSimulator()
 		{
+			Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
 			port = new SerialPort();
 			port.Handshake = Handshake.RequestToSend;
 			port.DataReceived += Port_DataReceived;
@@ -314,6 +315,7 @@ namespace Smarting
 				if (ChangedCanals != null) {
 					ChangedCanals(0, 0, 0);
 				}
+				activeChannels = 0;
 				normalMode = true;
 			} catch (Exception ex) {
 				Log.Instance.addNewLog($"Error disconnecting:{ex.Message}");

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace Smarting.Tests
@@ -20,6 +22,21 @@ namespace Smarting.Tests
 		public void Dispose()
 		{
 			simulator.disconnect();
+		}
+
+		/// <summary>The frame the recording program expects: '(' ch1 ch2 (24-bit two's complement) X Y XOR ')'.</summary>
+		private static byte[] Frame(double canal1, double canal2, int x, int y)
+		{
+			List<byte> frame = new List<byte>();
+			foreach (double value in new[] { canal1, canal2 }) {
+				int count = (int)Math.Floor(value / (4.5 / 24 * 0.11920930376163766)) & 0xFFFFFF;
+				frame.AddRange(new[] { (byte)(count >> 16), (byte)(count >> 8), (byte)count });
+			}
+			frame.AddRange(new[] { (byte)x, (byte)y });
+			frame.Add(frame.Aggregate((byte)0, (sum, b) => (byte)(sum ^ b)));
+			frame.Insert(0, (byte)'(');
+			frame.Add((byte)')');
+			return frame.ToArray();
 		}
 
 		[Fact]
@@ -43,6 +60,39 @@ namespace Smarting.Tests
 
 			simulator.disconnect();
 			link.Expect("Disconnected", "Disconnect", "Canals 0,0,0");
+		}
+
+		[Fact]
+		public void NormalModeSendsEachRowOfTheChosenFile()
+		{
+			simulator.connect(link.A);
+			Assert.Equal("(ERR)", link.Send("(START)"));
+			link.Expect("FILE NOT SELECTED.", "COMMAND: (START)");
+
+			string file = Path.Combine(link.Folder, "data.csv");
+			File.WriteAllText(file, "0.5,-0.5,10,20\n1000,2.5,300,-4\n-1000,7,-1,255\n");
+			simulator.setCurrnetFile(file);
+			Assert.Equal("(OK)", link.Send("(CH1:ON)"));
+			Assert.Equal("(OK)", link.Send("(START)"));
+			Assert.Equal(Frame(0.5, 0, 10, 20), link.Read(11));
+			Assert.Equal(Frame(1000, 0, 300, -4), link.Read(11));
+			Assert.Equal(Frame(-1000, 0, -1, 255), link.Read(11));
+			link.Expect("Status OFF", "Canals 0,0,0", "ALL SENT.");
+		}
+
+		[Fact]
+		public void TestModeSendsTheGeneratedSignalUntilStop()
+		{
+			simulator.connect(link.A);
+			Assert.Equal("(OK)", link.Send("(TEST)"));
+			Assert.Equal("(OK)", link.Send("(CHs:ON)"));
+			Assert.Equal("(OK)", link.Send("(START)"));
+			for (int x = 0; x < 5; x++) {
+				Assert.Equal(Frame(-0.37, -0.37, x, 89), link.Read(11));
+			}
+			Assert.Equal("(OK)", link.Send("(STOP)"));
+			link.Expect("Status OFF", "COMMAND: (STOP)");
+			Assert.Equal("(OK)", link.Send("(NORMAL)"));
 		}
 	}
 }
