@@ -11,12 +11,12 @@ namespace Smarting
     {
         public delegate void ChangeStatusDelegate(Brush[] colors);
 
-        public static readonly DependencyProperty TestProperty =
-        DependencyProperty.Register("Test", typeof(Brush[]), typeof(CanalSelection));
-        private Brush[] Test
+        public static readonly DependencyProperty CanalColorsProperty =
+        DependencyProperty.Register("CanalColors", typeof(Brush[]), typeof(CanalSelection));
+        private Brush[] CanalColors
         {
-            get { return (Brush[])GetValue(TestProperty); }
-            set { SetValue(TestProperty, value); }
+            get { return (Brush[])GetValue(CanalColorsProperty); }
+            set { SetValue(CanalColorsProperty, value); }
         }
 
         public CanalSelection()
@@ -25,11 +25,11 @@ namespace Smarting
 
             SmartingSimulator.Instance.ChangedCanals += new SmartingSimulator.ChangedCanal(Instance_ChangedCanals);
 
-            Test = new Brush[24];
+            CanalColors = new Brush[24];
 
-            for (int i = 0; i < Test.Length; i++)
+            for (int i = 0; i < CanalColors.Length; i++)
             {
-                Test[i] = Brushes.White;
+                CanalColors[i] = Brushes.White;
             }
 
             this.DataContext = this;
@@ -37,7 +37,7 @@ namespace Smarting
 
         private void ChangeStatusFunction(Brush[] colors)
         {
-            Test = colors;
+            CanalColors = colors;
         }
 
         private void Instance_ChangedCanals(byte canal1, byte canal2, byte canal3)
