@@ -333,7 +333,7 @@ namespace Smarting
 					sr.Close();
 
 					grid = sCSVFileData.Split(new[] { "\n" }, StringSplitOptions.None)
-						.Select(x => x.Split(',').ToArray())
+						.Select(x => x.Split(','))
 						.ToArray();
 				}
 
