@@ -408,13 +408,11 @@ namespace Smarting
 				}
 				return (int)newNum;
 			} else {
-				double newNum = num; 
-
-				if (newNum < 0) {
-					newNum += (65536);
+				if (num < 0) {
+					num += 65536;
 				}
 
-				return (int)((newNum * 250) / 32768);
+				return (int)((num * 250) / 32768);
 			}
 		}
 
